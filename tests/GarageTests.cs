@@ -33,7 +33,9 @@ public class GarageTests
     public void ABodyPartIsPickedByTouchSwitchedBoughtAndPutBack()
     {
         var game = Play.NewGame();
-        var screen = game.Do("main_menu.BodyTuning", "touch 1.3 0.35");
+        Assert.Contains("panels: TopBar, Body", game.Do("main_menu.BodyTuning"));
+        Assert.True(Play.Car().transform.Find("parts").gameObject.activeSelf);
+        var screen = game.Do("touch 1.3 0.35");
         Assert.Contains("panels: TopBar, SelectTab", screen);
         Assert.Contains("SelectTab/SelectedPartName: HOOD", screen);
         Assert.Contains("SelectTab/part_price: 100$", game.Do("main_menu.NextPart"));
@@ -210,5 +212,6 @@ public class GarageTests
         game = Play.NewGame();
         game.Do("main_menu.ExitGame");
         Assert.False(Host.Running);
+        Assert.Contains("int\tNewGame\t1", File.ReadAllText(Play.PrefsPath));
     }
 }

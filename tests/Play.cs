@@ -8,12 +8,14 @@ using Xunit;
 
 static class Play
 {
+    public static string PrefsPath;
+
     // A new game on a new prefs file.
     public static Game NewGame()
     {
-        var prefs = Path.GetTempFileName();
-        File.Delete(prefs);
-        return new Game(prefs);
+        PrefsPath = Path.GetTempFileName();
+        File.Delete(PrefsPath);
+        return new Game(PrefsPath);
     }
 
     // Runs the commands; returns the screen after the last. No command may be refused, and no script may throw.

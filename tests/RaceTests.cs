@@ -57,6 +57,7 @@ public class RaceTests
         Assert.InRange(bot.HP, 195 * 0.92f, 195 * 1.02f);
         Assert.Contains("panels: Gauges, Timers, LightFX, GasButton", game.Screen());
         Assert.True(car.EngineSound.pitch > 0.5f);
+        Assert.NotEqual(114f, Hud.rpm_pointer.localEulerAngles.z);
         Assert.Contains("panels: Gauges, Timers, LightFX, ShiftButton, NitroButton", game.Do("wait 4"));
         Assert.False(car.Clutch);
         Assert.True(car.Speed > 0);
@@ -73,6 +74,8 @@ public class RaceTests
         Assert.Contains("FinishTab/Dialog/prize: " + prize + "$", screen);
         Assert.Contains("FinishTab/Dialog/time: Your Time: " + Hud.timer.ToString("F3") + " sec", screen);
         Assert.InRange(Hud.timer, 5f, 15f);
+        Assert.Contains("Timers/Time100: 0-100km: " + Hud.timer100.ToString("F3") + " sec", screen);
+        Assert.True(Hud.timer100 < Hud.timer);
         game.Do("wait 1");
         Assert.Equal(1000 + prize, Play.Cash);
         Assert.Contains("TopBar/Bank: " + (1000 + prize) + "$", game.Do("race_hud.BackToGarage", "wait 0.1"));

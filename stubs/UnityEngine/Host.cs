@@ -87,7 +87,7 @@ namespace UnityEngine
         {
             List<MonoBehaviour> fresh;
             while ((fresh = Behaviours().Where(b => !b.started).ToList()).Count > 0)
-                foreach (var behaviour in fresh.Where(b => !b.destroyed && b.gameObject.activeInHierarchy))
+                foreach (var behaviour in fresh.Where(b => b.gameObject.activeInHierarchy))
                 {
                     behaviour.started = true;
                     Wake(behaviour);
@@ -137,7 +137,7 @@ namespace UnityEngine
             return result;
         }
 
-        internal static void Broadcast(string message, params object[] args)
+        static void Broadcast(string message, params object[] args)
         {
             foreach (var behaviour in Behaviours()) Send(behaviour, message, args);
         }
