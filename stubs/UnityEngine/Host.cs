@@ -25,7 +25,7 @@ namespace UnityEngine
         class Routine { public MonoBehaviour owner; public IEnumerator steps; public double due; }
 
         public static bool Running { get; private set; }
-        public static double Time { get; private set; }
+        static double Time;
         // What the scripts threw, as Unity would log it; the frame goes on.
         public static readonly List<string> Errors = new List<string>();
 
