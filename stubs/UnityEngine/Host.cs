@@ -80,7 +80,7 @@ namespace UnityEngine
 
         static List<MonoBehaviour> Behaviours()
         {
-            return Live().SelectMany(g => g.components).OfType<MonoBehaviour>().ToList();
+            return Components.OfType<MonoBehaviour>().ToList();
         }
 
         static void StartNew()

@@ -45,7 +45,7 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Component
         {
-            return Host.Live().SelectMany(g => g.components).OfType<T>().FirstOrDefault();
+            return Host.Components.OfType<T>().FirstOrDefault();
         }
 
         // Clones the whole subtree with every component; references inside the subtree point at the clones.

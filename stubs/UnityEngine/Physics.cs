@@ -60,13 +60,13 @@ namespace UnityEngine
         // With no direction: the first active collider that holds the point.
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction)
         {
-            return new RaycastHit2D { collider = Host.Live().SelectMany(g => g.components).OfType<Collider2D>().FirstOrDefault(c => c.Holds(origin)) };
+            return new RaycastHit2D { collider = Host.Components.OfType<Collider2D>().FirstOrDefault(c => c.Holds(origin)) };
         }
 
         // Force = -torque / wheel radius, acceleration = force / mass; the wheels roll with the body.
         internal static void Simulate(float step)
         {
-            var bodies = Host.Live().SelectMany(g => g.components).OfType<Rigidbody2D>().ToList();
+            var bodies = Host.Components.OfType<Rigidbody2D>().ToList();
             foreach (var body in bodies)
             {
                 var wheels = body.gameObject.components.OfType<WheelJoint2D>().Select(j => j.connectedBody).Where(w => w != null).ToList();
