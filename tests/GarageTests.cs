@@ -17,7 +17,9 @@ public class GarageTests
         Assert.Contains("CarInfo/car_info: CAR: COUPE - 190HP", screen);
         Assert.Contains("Garage/car_price/price: 900$", screen);
         Assert.Equal(Menu.tone1, Menu.click_fx.clip);
-        Assert.Contains("TopBar/Bank: 100$", game.Do("main_menu.BuyCar"));
+        screen = game.Do("main_menu.BuyCar");
+        Assert.Contains("TopBar/Bank: 100$", screen);
+        Assert.Contains("CarInfo/car_info: CAR: COUPE - 190HP", screen);
         Assert.Equal(1, PlayerPrefs.GetInt("Coupe"));
         Assert.Equal(1, PlayerPrefs.GetInt("Car"));
 
@@ -25,7 +27,9 @@ public class GarageTests
         Assert.Equal(Menu.click1, Menu.click_fx.clip);
         screen = game.Do("main_menu.PrevCar");
         Assert.DoesNotContain("car_price", screen);
-        Assert.Contains("panels: TopBar, CarInfo, Menu", game.Do("main_menu.Back"));
+        screen = game.Do("main_menu.Back");
+        Assert.Contains("panels: TopBar, CarInfo, Menu", screen);
+        Assert.Contains("CarInfo/car_info: CAR: COUPE - 190HP", screen);
         Assert.Equal("Coupe", Menu.car.name);
     }
 

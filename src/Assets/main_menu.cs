@@ -867,6 +867,7 @@ public class main_menu : MonoBehaviour {
 				car.name = cars[ItemIndex].name;
 				car.GetComponent<CarController>().Clutch = true;
 				car.GetComponent<CarController>().LoadEnginePower();
+				car_info.text = "CAR: " + car.name.ToUpper() + " - " + car.GetComponent<CarController>().HP + "HP";
 				car_price.transform.GetChild(1).GetComponent<UnityEngine.UI.Text>().text = car.GetComponent<CarController>().price + "$";
 			}
 			TuningType = string.Empty;
