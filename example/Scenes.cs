@@ -73,6 +73,7 @@ public static class Scenes
         menu.MapMenu = Panel("MapMenu", canvas, false);
         menu.LocalRaceTab = Panel("LocalRaceTab", canvas, false);
         menu.ip_connect = Panel("ip_connect", menu.LocalRaceTab).AddComponent<InputField>();
+        menu.ip_connect.onValueChanged.AddListener(menu.SetIP);
         menu.Bet = Label("Bet", menu.LocalRaceTab);
         menu.State = Label("State", menu.LocalRaceTab);
         menu.LocalRaceLobby = Panel("LocalRaceLobby", menu.LocalRaceTab, false);

@@ -13,9 +13,13 @@ public class LanTests
         Assert.Equal(300, PlayerPrefs.GetInt("Bet"));
         Assert.Equal("127.0.0.1", PlayerPrefs.GetString("LastIP"));
         Assert.Contains("panels: TopBar, CarInfo, Menu", game.Do("main_menu.Back"));
+        game.Do("main_menu.ExitGame");
+        game = new Game(Play.PrefsPath);
         screen = game.Do("main_menu.GoLocalRace");
         Assert.Contains("LocalRaceTab/ip_connect: 127.0.0.1", screen);
         Assert.Contains("LocalRaceTab/Bet: 300$", screen);
+        Assert.Contains("LocalRaceTab/State: Joining...", game.Do("main_menu.JoinLobby"));
+        Assert.Contains("Lobby/State: Waiting for Player 1...", game.Do("wait 0.1"));
     }
 
     [Fact]

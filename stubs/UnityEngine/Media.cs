@@ -37,7 +37,26 @@ namespace UnityEngine.UI
 {
     public class Text : Component { public string text = ""; }
 
-    public class InputField : Component { public string text = ""; }
+    public class InputField : Component
+    {
+        string current = "";
+
+        // Like Unity, a new text is sent to the On Value Changed listeners.
+        public string text
+        {
+            get { return current; }
+            set { if (current == value) return; current = value; onValueChanged.Invoke(value); }
+        }
+
+        public OnChangeEvent onValueChanged { get; } = new OnChangeEvent();
+
+        public class OnChangeEvent
+        {
+            System.Action<string> listeners;
+            public void AddListener(System.Action<string> call) { listeners += call; }
+            internal void Invoke(string text) { listeners?.Invoke(text); }
+        }
+    }
 
     public class Slider : Component { public float value; }
 
