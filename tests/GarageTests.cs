@@ -184,10 +184,13 @@ public class GarageTests
     public void ADecalIsMovedScaledTurnedBoughtAndRemoved()
     {
         var game = Play.NewGame();
-        game.Do("main_menu.GoDecals", "touch 0 0 1 0.5", "main_menu.SetDecalMode 1", "touch 0 0 0 0.3", "main_menu.SetDecalMode 2", "touch 0 0 0 2");
+        game.Do("main_menu.GoDecals", "touch 0 0 1 0.5", "main_menu.SetDecalMode 1", "touch 0 0 0 0.3");
+        Assert.Equal(1.3f, PlayerPrefs.GetFloat("HatchDecal0Scale"), 4);
+        // Dragged past its top, the decal stops at 1.6, and the saved scale is the one shown.
+        game.Do("touch 0 0 0 0.5", "touch 0 0 0 0.5", "main_menu.SetDecalMode 2", "touch 0 0 0 2");
+        Assert.Equal(1.6f, PlayerPrefs.GetFloat("HatchDecal0Scale"), 4);
         Assert.Equal(1f, PlayerPrefs.GetFloat("HatchDecal0PosX"));
         Assert.Equal(0.5f, PlayerPrefs.GetFloat("HatchDecal0PosY"));
-        Assert.Equal(1.3f, PlayerPrefs.GetFloat("HatchDecal0Scale"), 4);
         Assert.Equal(20f, PlayerPrefs.GetFloat("HatchDecal0Rotate"), 4);
         Assert.Contains("panels: TopBar, CarInfo, Menu", game.Do("main_menu.BuyDecal"));
         Assert.Equal(850, Play.Cash);

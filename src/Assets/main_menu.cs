@@ -1000,11 +1000,12 @@ public class main_menu : MonoBehaviour {
 					if(decal_mode == 1){
 						if(decal.transform.localScale.x <= 1.6f){
 							if(decal != null){
-								decal.transform.localScale += new Vector3(Input.GetTouch(0).deltaPosition.y, Input.GetAxis("Mouse Y"), 0);
+								decal.transform.localScale += new Vector3(Input.GetTouch(0).deltaPosition.y, Input.GetTouch(0).deltaPosition.y, 0);
 								PlayerPrefs.SetFloat(car.name + "Decal" + ItemIndex + "Scale", decal.transform.localScale.x);
 							}
 						}else{
 							decal.transform.localScale = new Vector3(1.6f, 1.6f, 1f);
+							PlayerPrefs.SetFloat(car.name + "Decal" + ItemIndex + "Scale", decal.transform.localScale.x);
 						}
 					}
 					if(decal_mode == 2 && decal != null){
