@@ -1062,9 +1062,9 @@ public class main_menu : MonoBehaviour {
 	}
 	// Create server
 	public void StartLobby (){
-		bool hasPublicIP = !Network.HavePublicAddress();
+		bool useNat = !Network.HavePublicAddress();
 
-		Network.InitializeServer(2,25000,hasPublicIP);
+		Network.InitializeServer(2,25000,useNat);
 	}
 	// Join Server
 	public void JoinLobby (){
