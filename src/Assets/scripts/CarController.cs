@@ -279,14 +279,14 @@ public class CarController : MonoBehaviour {
 				transform.Find("gloss").GetComponent<SpriteRenderer>().sortingOrder = 2;
 				GetComponent<SpriteRenderer>().sortingOrder = 1;
 
-				int stickim = Random.Range(0, 10);
-				for (int i = 0; i < stickim; i++) {
-					GameObject stick = (GameObject)Instantiate(sticker_prefab, transform.position + new Vector3(Random.Range(-4.6f, 4.6f), Random.Range(-1f, 1f), 0f), Quaternion.identity);
-					stick.GetComponent<SpriteRenderer>().sprite = decals[UnityEngine.Random.Range(0, decals.Length)];
-					stick.transform.parent = gameObject.transform.Find("decals");
-					stick.transform.localScale = stick.transform.localScale * Random.Range(1f, 1.5f);
-					stick.transform.Rotate(0f,0f, Random.Range(-50, 50));
-					stick.GetComponent<SpriteRenderer>().sortingOrder = 2;
+				int stickerCount = Random.Range(0, 10);
+				for (int i = 0; i < stickerCount; i++) {
+					GameObject sticker = (GameObject)Instantiate(sticker_prefab, transform.position + new Vector3(Random.Range(-4.6f, 4.6f), Random.Range(-1f, 1f), 0f), Quaternion.identity);
+					sticker.GetComponent<SpriteRenderer>().sprite = decals[UnityEngine.Random.Range(0, decals.Length)];
+					sticker.transform.parent = gameObject.transform.Find("decals");
+					sticker.transform.localScale = sticker.transform.localScale * Random.Range(1f, 1.5f);
+					sticker.transform.Rotate(0f,0f, Random.Range(-50, 50));
+					sticker.GetComponent<SpriteRenderer>().sortingOrder = 2;
 				}
 
 				if(FrontWheel.GetComponent<CircleCollider2D>().sharedMaterial.friction > 22 || RearWheel.GetComponent<CircleCollider2D>().sharedMaterial.friction > 9){
